@@ -1,0 +1,1 @@
+<%@ Application Inherits="JALVINO.BACKUP.Web.WebApiApplication" Language="C#" %>
