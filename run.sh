@@ -10,7 +10,7 @@ export PATH=$root/stubs/bin:$PATH
 mkdir -p "$state"
 
 install() {
-  command -v mono fastcgi-mono-server4 nginx pg_ctlcluster >/dev/null && return
+  dpkg -s mono-complete mono-fastcgi-server4 nginx-light postgresql >/dev/null 2>&1 && return
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete mono-fastcgi-server4 nginx-light postgresql >/dev/null
 }
