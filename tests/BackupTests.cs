@@ -14,20 +14,25 @@ namespace Tests
 {
     /// <summary>
     /// The backup service through its route and controller (Web API's in-memory server), against
-    /// PostgreSQL: client "test" is set up with a new backup database by BackupAppService.AddSetting.
+    /// PostgreSQL: a new service database (App.config) where client "test" is set up with a new backup
+    /// database by BackupAppService.AddSetting.
     /// </summary>
     public class BackupTests
     {
-        private const string ServiceDb = "Host=127.0.0.1;Port=5432;Database=jalvino_backup;Username=jalvino;Password=jalvino";
-        private const string ClientDb = "Host=127.0.0.1;Port=5432;Database=jalvino_backup_test;Username=jalvino;Password=jalvino";
+        private const string Server = "Host=127.0.0.1;Port=5432;Username=jalvino;Password=jalvino;Database=";
+        private const string ClientDb = Server + "jalvino_test_client";
+        private static readonly string Scripts = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../002_JALVINOBACKUPWebControllers/DB/");
         private static readonly HttpClient Http = CreateClient();
 
         private static HttpClient CreateClient()
         {
-            Execute(ServiceDb, "DROP DATABASE IF EXISTS jalvino_backup_test WITH (FORCE)");
-            Execute(ServiceDb, "CREATE DATABASE jalvino_backup_test");
-            string script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../002_JALVINOBACKUPWebControllers/DB/[容灾数据库中执行]创建容灾业务数据表.sql");
-            new BackupAppService().AddSetting(new t_sys_system { client = "test", name = "测试门店", connstr = ClientDb }, script);
+            foreach (string db in new[] { "jalvino_test", "jalvino_test_client" })
+            {
+                Execute(Server + "postgres", "DROP DATABASE IF EXISTS " + db + " WITH (FORCE)");
+                Execute(Server + "postgres", "CREATE DATABASE " + db);
+            }
+            Execute(Server + "jalvino_test", File.ReadAllText(Scripts + "[系统数据库中执行]创建系统配置表.sql"));
+            new BackupAppService().AddSetting(new t_sys_system { client = "test", name = "测试门店", connstr = ClientDb }, Scripts + "[容灾数据库中执行]创建容灾业务数据表.sql");
             HttpConfiguration config = new HttpConfiguration();
             WebApiConfig.Register(config);
             return new HttpClient(new HttpServer(config));
@@ -145,8 +150,7 @@ namespace Tests
         public void SettingsAreListedAndDeleted()
         {
             Assert.Contains(Send(HttpMethod.Get, "QuerySettings")["data"], s => (string)s["client"] == "test" && (string)s["connstr"] == ClientDb);
-            new BackupAppService().AddSetting(new t_sys_system { client = "gone", connstr = ClientDb },
-                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../002_JALVINOBACKUPWebControllers/DB/[容灾数据库中执行]创建容灾业务数据表.sql"));
+            new BackupAppService().AddSetting(new t_sys_system { client = "gone", connstr = ClientDb }, Scripts + "[容灾数据库中执行]创建容灾业务数据表.sql");
             Assert.True((bool)Send(HttpMethod.Post, "DeleteSetting", "{\"client\":\"gone\"}")["data"]);
             Assert.False((bool)Send(HttpMethod.Post, "DeleteSetting", "{\"client\":\"gone\"}")["data"]);
             Assert.DoesNotContain(Send(HttpMethod.Get, "QuerySettings")["data"], s => (string)s["client"] == "gone");
