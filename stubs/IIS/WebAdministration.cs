@@ -281,7 +281,6 @@ namespace Microsoft.Web.Administration
 
         public string ManagedRuntimeVersion
         {
-            get { return _node.GetAttribute("ManagedRuntimeVersion"); }
             set { _node.SetAttribute("ManagedRuntimeVersion", value); }
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Npgsql;
 
@@ -108,14 +109,15 @@ namespace JALVINO.BACKUP.Application
                 {
                     foreach (object record in records)
                     {
-                        string[] columns = record.GetType().GetProperties().Select(p => p.Name).ToArray();
+                        PropertyInfo[] properties = record.GetType().GetProperties();
+                        string[] columns = properties.Select(p => p.Name).ToArray();
                         string sql = string.Format("INSERT INTO {0} ({1}, updatetime) VALUES ({2}, now()) ON CONFLICT ({3}) DO {4}",
                             table, string.Join(", ", columns), string.Join(", ", columns.Select(c => "@" + c)), keys,
                             keepExisting ? "NOTHING" : "UPDATE SET updatetime = EXCLUDED.updatetime"
                                 + string.Concat(columns.Select(c => string.Format(", {0} = EXCLUDED.{0}", c))));
                         using (NpgsqlCommand cmd = new NpgsqlCommand(sql, conn, tran))
                         {
-                            foreach (System.Reflection.PropertyInfo p in record.GetType().GetProperties())
+                            foreach (PropertyInfo p in properties)
                                 cmd.Parameters.AddWithValue(p.Name, p.GetValue(record) ?? DBNull.Value);
                             await cmd.ExecuteNonQueryAsync();
                         }
