@@ -108,6 +108,9 @@ namespace Tests
             Assert.Equal(8081, SIIisHelper.SitePort("Shop"));
             Assert.Equal(3, SIIisHelper.GetWebSiteInfo(8082));
             Assert.False(SIIisHelper.IsWebsiteExist("Other"));
+
+            Assert.Equal("已经存在端口号为8081的站点。", Assert.Throws<Exception>(() => SIIisHelper.CreateNewIISWebServer("Shop2", _dir, 8081)).Message);
+            Assert.False(SIIisHelper.IsWebsiteExist("Shop2"));
         }
 
         [Fact]

@@ -513,17 +513,18 @@ namespace Setup
                     {
                         nmax = nindex + 1;
                     }
+                    string bindings = null;
                     try
                     {
-                        if (subDE.Properties["ServerBindings"][0].ToString() == ":" + port + ":")
-                        {
-                            throw new Exception("已经存在端口号为" + port + "的站点。");
-                        }
-
+                        bindings = subDE.Properties["ServerBindings"][0].ToString();
                     }
                     catch (Exception ex)
                     {
                         SILogger.WriteLog("查看网站信息ServerComment:" + subDE.Properties["ServerComment"].Value.ToString() + ex.Message);
+                    }
+                    if (bindings == ":" + port + ":")
+                    {
+                        throw new Exception("已经存在端口号为" + port + "的站点。");
                     }
 
 
