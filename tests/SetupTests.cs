@@ -111,6 +111,14 @@ namespace Tests
 
             Assert.Equal("已经存在端口号为8081的站点。", Assert.Throws<Exception>(() => SIIisHelper.CreateNewIISWebServer("Shop2", _dir, 8081)).Message);
             Assert.False(SIIisHelper.IsWebsiteExist("Shop2"));
+            using (DirectoryEntry shop = new DirectoryEntry("IIS://localhost/W3SVC/2"))
+            {
+                shop.Properties["ServerBindings"][0] = "127.0.0.1:8081:";
+                shop.CommitChanges();
+            }
+            Assert.True(SIIisHelper.IsWebsiteExist("Shop", out port));
+            Assert.Equal(8081, port);
+            Assert.Equal(8081, SIIisHelper.SitePort("Shop"));
         }
 
         [Fact]

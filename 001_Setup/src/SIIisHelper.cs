@@ -602,7 +602,7 @@ namespace Setup
                         if (siteDe.SchemaClassName == "IIsWebServer" && siteDe.Properties["ServerComment"][0].ToString() == sizeName)
                         {
                             siteExist = true;
-                            port = Convert.ToInt32((siteDe.Properties["ServerBindings"][0].ToString().Replace(":", "")));
+                            port = Convert.ToInt32(siteDe.Properties["ServerBindings"][0].ToString().Split(':')[1]);
                         }
                     }
                 }
@@ -755,7 +755,7 @@ namespace Setup
         {
             try
             {
-                if (SIIisHelper.GetIISVersion() >= 17)
+                if (SIIisHelper.GetIISVersion() >= 7)
                 {
                     ServerManager serverMgr = new ServerManager();
                     Site defaultSite = serverMgr.Sites[name];
@@ -776,8 +776,7 @@ namespace Setup
                             if (de.Properties["ServerComment"].Value.ToString().Equals(name, StringComparison.OrdinalIgnoreCase))
                             {
                                 string bindingInfo = de.Properties["ServerBindings"].Value.ToString();
-                                bindingInfo = bindingInfo.TrimStart(':');
-                                bindingInfo = bindingInfo.TrimEnd(':');
+                                bindingInfo = bindingInfo.Split(':')[1];
                                 return int.Parse(bindingInfo);
 
 
