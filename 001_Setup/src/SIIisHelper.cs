@@ -146,7 +146,7 @@ namespace Setup
                         siteDe.CommitChanges();
                         //应用应用程序池到站点
                         SILogger.WriteLog("--开始创建应用程序池IIS6#6");
-                        AssignAppPool(siteDe, "");
+                        AssignAppPool(siteDe, poolname);
                         SILogger.WriteLog("--开始创建应用程序池IIS6#7");
                         SetAspnetVersion(siteDe);
                         SILogger.WriteLog("--开始创建应用程序池IIS6#8");
@@ -265,6 +265,7 @@ namespace Setup
             catch (Exception ex)
             {
                 Setup.SILogger.WriteLog(string.Format("程序池[{0}]创建失败，异常:{1}", AppPoolName, ex.Message));
+                throw;
             }
         }
 
@@ -297,7 +298,7 @@ namespace Setup
                 string Framework20Dir = Environment.GetEnvironmentVariable("windir") + @"\Microsoft.NET\Framework\v2.0.50727\aspnet_regiis.exe";
                 //执行aspnet_regiis程序关联站点应用程序池
                 ProcessStartInfo StartInfo = new ProcessStartInfo(Framework20Dir);
-                string argumentUrl = "W3SVC/1/ROOT";
+                string argumentUrl = VDir.Path.Substring(VDir.Path.IndexOf("W3SVC", StringComparison.OrdinalIgnoreCase));
                 StartInfo.Arguments = " -s " + argumentUrl;
                 StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 StartInfo.UseShellExecute = false;

@@ -32,6 +32,11 @@ namespace System.DirectoryServices
             get { return Metabase.Name(_location); }
         }
 
+        public string Path
+        {
+            get { return "IIS://localhost" + _location.Substring("/LM".Length); }
+        }
+
         public string SchemaClassName
         {
             get
