@@ -166,7 +166,7 @@ namespace Setup
             string serivePack = sp == null ? null : sp.ToString();
             // NotSupportOS is a comma-separated list of substrings. A blank value disables the
             // check, and any caption containing an entry fails.
-            string[] supportOS = SetupConfig.NotSupportOS.Trim().Length > 0 ? SetupConfig.NotSupportOS.Trim().Split(',') : null;
+            string[] supportOS = SetupConfig.NotSupportOS.Trim().Length > 0 ? SetupConfig.NotSupportOS.Trim().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries) : null;
             if (supportOS != null)
             {
                 foreach (string item in supportOS)
