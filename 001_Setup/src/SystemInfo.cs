@@ -141,13 +141,13 @@ namespace Setup
         {
             // CurrentClockSpeed is in MHz, so dividing by 1000 gives GHz. For example, 2400
             // becomes "2.400GHz". Exactly 1 GHz or less only warns.
-            decimal I = Convert.ToDecimal(GetValue(SystemInfo.Processor, "CurrentClockSpeed")) / 1000;
+            decimal clockSpeed = Convert.ToDecimal(GetValue(SystemInfo.Processor, "CurrentClockSpeed")) / 1000;
             //windows最小1GHz
-            if (I > 1)
+            if (clockSpeed > 1)
                 msg = "已通过";
             else
                 msg = "警告";
-            return I.ToString("f3") + "GHz";
+            return clockSpeed.ToString("f3") + "GHz";
         }
 
 
@@ -161,20 +161,20 @@ namespace Setup
         {
             // The WMI Name is "caption|windows dir|partition". Only the caption before the first
             // '|' is used.
-            string VavesionType = GetValue(SystemInfo.Os, "Name").ToString().Split('|')[0];
+            string windowsName = GetValue(SystemInfo.Os, "Name").ToString().Split('|')[0];
             object sp = GetValue(SystemInfo.Os, "CSDVersion");
-            string serivePack = sp == null ? null : sp.ToString();
+            string servicePack = sp == null ? null : sp.ToString();
             // NotSupportOS is a comma-separated list of substrings. A blank value disables the
             // check, and any caption containing an entry fails.
-            string[] supportOS = SetupConfig.NotSupportOS.Trim().Length > 0 ? SetupConfig.NotSupportOS.Trim().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries) : null;
-            if (supportOS != null)
+            string[] notSupportOS = SetupConfig.NotSupportOS.Trim().Length > 0 ? SetupConfig.NotSupportOS.Trim().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries) : null;
+            if (notSupportOS != null)
             {
-                foreach (string item in supportOS)
+                foreach (string item in notSupportOS)
                 {
-                    if (VavesionType.Contains(item))
+                    if (windowsName.Contains(item))
                     {
                         msg = "未通过";
-                        return VavesionType;
+                        return windowsName;
                     }
                 }
             }
@@ -182,22 +182,22 @@ namespace Setup
             // caption without a service pack then fails, because the substring test is broad.
             if (SICheckHelper.CompareVersion(SetupConfig.TargetFrameworkVersion, "4.5") > 0)
             {
-                if ((VavesionType.Contains("7") || VavesionType.Contains("2008")))
+                if (windowsName.Contains("7") || windowsName.Contains("2008"))
                 {
-                    if (string.IsNullOrEmpty(serivePack))
+                    if (string.IsNullOrEmpty(servicePack))
                     {
                         msg = "未通过";
-                        return VavesionType;
+                        return windowsName;
                     }
                 }
             }
             msg = "已通过";
             // A supported, non-server OS is downgraded to a warning.
-            if (!VavesionType.Contains("Server"))
+            if (!windowsName.Contains("Server"))
                 msg = "警告";
             // A space is inserted only when a service pack is present. For example, "…2008 R2"
             // plus "Service Pack 1" becomes "…2008 R2 Service Pack 1".
-            return string.Format("{0}{1}{2}", VavesionType, string.IsNullOrEmpty(serivePack) ? "" : " ", serivePack);
+            return string.Format("{0}{1}{2}", windowsName, string.IsNullOrEmpty(servicePack) ? "" : " ", servicePack);
         }
 
         /// <summary>
@@ -228,11 +228,11 @@ namespace Setup
 
         public static object GetValue(ManagementObjectSearcher searcher, string propName)
         {
-            foreach (ManagementObject share in searcher.Get())
+            foreach (ManagementObject instance in searcher.Get())
             {
                 // Returns the property of the first instance and stops. A query that returns no
                 // instances throws NotSupportedException, and every caller propagates it.
-                return share[propName];
+                return instance[propName];
             }
             throw new NotSupportedException();
         }
