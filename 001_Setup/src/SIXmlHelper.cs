@@ -198,8 +198,7 @@ namespace Setup
             {
                 // The value is concatenated with no separator. Calling this twice appends the
                 // value twice.
-                string strValue = attributeNode.InnerText + value;
-                attributeNode.InnerText = strValue;
+                attributeNode.InnerText += value;
             }
         }
         /// <summary>
