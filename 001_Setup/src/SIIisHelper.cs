@@ -34,8 +34,7 @@ namespace Setup
         public static int GetIISVersion()
         {
             Microsoft.Win32.RegistryKey reg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\W3SVC\Parameters");
-            int iisVersion = (int)reg.GetValue("MajorVersion");
-            return iisVersion;
+            return (int)reg.GetValue("MajorVersion");
         }
 
         public static Hashtable GetLocationIIsWebServers()
@@ -54,12 +53,12 @@ namespace Setup
         public static void CreateNewIISWebServer(string webServerName, string path, int port)
         {
             int number = GetWebSiteInfo(port);
-            Setup.SILogger.WriteLog("查找网站是否存在返回ID偷值" + number);
+            SILogger.WriteLog("查找网站是否存在返回ID偷值" + number);
             using (DirectoryEntry siteDE = (DirectoryEntry)iisDE.Invoke("Create", "IIsWebServer", number))
             {
                 try
                 {
-                    Setup.SILogger.WriteLog("创建新实例成功：" + number);
+                    SILogger.WriteLog("创建新实例成功：" + number);
                     siteDE.Invoke("Put", "ServerComment", webServerName);
                     siteDE.Invoke("Put", "KeyType", "IIsWebServer");
                     siteDE.Invoke("Put", "ServerBindings", ":" + port + ":");
@@ -70,7 +69,7 @@ namespace Setup
                     siteDE.Invoke("Put", "ServerSize", 1);
                     siteDE.Invoke("SetInfo", new object[0]);
 
-                    using (DirectoryEntry newVDir = siteDE.Children.Add("Root", "IISWebVirtualDir"))
+                    using (DirectoryEntry newVDir = siteDE.Children.Add("Root", "IIsWebVirtualDir"))
                     {
                         newVDir.Properties["AppIsolated"][0] = 2;
                         newVDir.Properties["Path"][0] = path;
@@ -264,7 +263,7 @@ namespace Setup
             }
             catch (Exception ex)
             {
-                Setup.SILogger.WriteLog(string.Format("程序池[{0}]创建失败，异常:{1}", AppPoolName, ex.Message));
+                SILogger.WriteLog(string.Format("程序池[{0}]创建失败，异常:{1}", AppPoolName, ex.Message));
                 throw;
             }
         }
@@ -281,8 +280,7 @@ namespace Setup
                 //a) 低隔离 - IIS 6.0与IIS 4.0/5.0兼容。将虚拟目录中的文件运行在Inetinfo.exe环境中，是最快的处理方式。 
                 //b）中度隔离 - IIS应用程序在独立于inetinfo.exe的池中运行，这在Windows 2000中不支持。将虚拟目录中的文件运行在一个由MTS(Microsoft Transaction Server)管理的DLLHOST.exe进程中。 
                 //c）高度隔离 - 这是新的机制，可以让Web站点被隔离进自己的工作进程。在IIS6中，它使用进程来写入一个可分发Web服务器，而非将此功能封装在一个工作进程中。 
-                object[] objArrary = { 0, AppPoolName, true };
-                newvdir.Invoke("Appcreate3", objArrary);
+                newvdir.Invoke("AppCreate3", 0, AppPoolName, true);
             }
             catch (Exception ex)
             {
@@ -295,9 +293,9 @@ namespace Setup
             try
             {
                 //找到aspnet_regiis.exe的路径
-                string Framework20Dir = Environment.GetEnvironmentVariable("windir") + @"\Microsoft.NET\Framework\v2.0.50727\aspnet_regiis.exe";
+                string aspnetRegiisPath = Environment.GetEnvironmentVariable("windir") + @"\Microsoft.NET\Framework\v2.0.50727\aspnet_regiis.exe";
                 //执行aspnet_regiis程序关联站点应用程序池
-                ProcessStartInfo StartInfo = new ProcessStartInfo(Framework20Dir);
+                ProcessStartInfo StartInfo = new ProcessStartInfo(aspnetRegiisPath);
                 string argumentUrl = VDir.Path.Substring(VDir.Path.IndexOf("W3SVC", StringComparison.OrdinalIgnoreCase));
                 StartInfo.Arguments = " -s " + argumentUrl;
                 StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -471,7 +469,6 @@ namespace Setup
                     webServer.Add(subDE.Properties["ServerComment"].Value.ToString(), subDE.Name);
                 }
             }
-            subDEs = null;
         }
 
         /// <summary>
@@ -491,7 +488,6 @@ namespace Setup
                     break;
                 }
             }
-            subDEs = null;
             return siteDE;
         }
 
@@ -531,7 +527,6 @@ namespace Setup
 
                 }
             }
-            subDEs = null;
             SILogger.WriteLog("查看网站信息返回值：" + nmax.ToString());
             return nmax;
         }
@@ -540,9 +535,9 @@ namespace Setup
         /// <summary>
         /// 判断是否存在此IIS WEB站点
         /// </summary>
-        /// <param name="sizeName">WEB站点名称</param>
+        /// <param name="siteName">WEB站点名称</param>
         /// <returns>存在返回True</returns>
-        public static bool IsWebsiteExist(string sizeName)
+        public static bool IsWebsiteExist(string siteName)
         {
             try
             {
@@ -551,7 +546,7 @@ namespace Setup
                     ServerManager iisManager = new ServerManager();
                     foreach (Site siteDe in iisManager.Sites)
                     {
-                        if (siteDe.Name.ToLower().Equals(sizeName.Trim().ToLower()))
+                        if (siteDe.Name.ToLower().Equals(siteName.Trim().ToLower()))
                             return true;
                     }
                 }
@@ -560,7 +555,7 @@ namespace Setup
                     DirectoryEntry iisRoot = new DirectoryEntry("IIS://localhost/W3SVC");
                     foreach (DirectoryEntry siteDe in iisRoot.Children)
                     {
-                        if (siteDe.SchemaClassName == "IIsWebServer" && siteDe.Properties["ServerComment"][0].ToString() == sizeName)
+                        if (siteDe.SchemaClassName == "IIsWebServer" && siteDe.Properties["ServerComment"][0].ToString() == siteName)
                             return true;
                     }
                 }
@@ -574,9 +569,9 @@ namespace Setup
         /// <summary>
         /// 判断是否存在此IIS WEB站点
         /// </summary>
-        /// <param name="sizeName">WEB站点名称</param>
+        /// <param name="siteName">WEB站点名称</param>
         /// <returns>存在返回True</returns>
-        public static bool IsWebsiteExist(string sizeName, out int port)
+        public static bool IsWebsiteExist(string siteName, out int port)
         {
             try
             {
@@ -589,7 +584,7 @@ namespace Setup
 
                     foreach (Site siteDe in iisManager.Sites)
                     {
-                        if (siteDe.Name.ToLower().Equals(sizeName.Trim().ToLower()))
+                        if (siteDe.Name.ToLower().Equals(siteName.Trim().ToLower()))
                         {
                             siteExist = true;
                         }
@@ -600,7 +595,7 @@ namespace Setup
                     DirectoryEntry iisRoot = new DirectoryEntry("IIS://localhost/W3SVC");
                     foreach (DirectoryEntry siteDe in iisRoot.Children)
                     {
-                        if (siteDe.SchemaClassName == "IIsWebServer" && siteDe.Properties["ServerComment"][0].ToString() == sizeName)
+                        if (siteDe.SchemaClassName == "IIsWebServer" && siteDe.Properties["ServerComment"][0].ToString() == siteName)
                         {
                             siteExist = true;
                             port = Convert.ToInt32(siteDe.Properties["ServerBindings"][0].ToString().Split(':')[1]);
@@ -676,8 +671,8 @@ namespace Setup
                             DirectoryEntry root = dirs.Find("ROOT");
                             if (root != null)
                             {
-                                DirectoryEntries sites = root.Children;
-                                DirectoryEntry app = sites.Find(appName);
+                                DirectoryEntries apps = root.Children;
+                                DirectoryEntry app = apps.Find(appName);
                                 if (app != null)
                                 {
                                     result = app.Properties["AppPoolId"].Value.ToString();
@@ -759,11 +754,10 @@ namespace Setup
                 if (SIIisHelper.GetIISVersion() >= 7)
                 {
                     ServerManager serverMgr = new ServerManager();
-                    Site defaultSite = serverMgr.Sites[name];
-                    foreach (Microsoft.Web.Administration.Binding sb in defaultSite.Bindings)
+                    Site site = serverMgr.Sites[name];
+                    foreach (Microsoft.Web.Administration.Binding sb in site.Bindings)
                     {
-                        int port = sb.EndPoint.Port;
-                        return port;
+                        return sb.EndPoint.Port;
                     }
 
                 }
